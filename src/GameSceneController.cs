@@ -369,7 +369,7 @@ public void SubmitVote(int choice)
     {
         return;
     }
-    string authorName = "";
+    string authorName = room.GetVariable($"V{choice}Owner")?.GetStringValue();
 
 
     if (string.IsNullOrEmpty(authorName))
@@ -733,6 +733,7 @@ private void OnUserEnterRoom(BaseEvent evt)
 
         // ✅ Refresh UI to show user has joined
         FetchRoomVariables();
+        PrintSystemMessage($"{user.Name} joined the game.");
     }
 private void UpdateVoteCount()
 {
@@ -1116,6 +1117,7 @@ Invoke("FetchRoomVariables", 1.0f); // ✅ Ensure UI loads fresh data
     {
         User user = (User)evt.Params["user"];
         User mySelf = sfs.MySelf;
+        PrintSystemMessage($"{user.Name} left the game.");
     }
 
 /// <summary>

@@ -42,6 +42,7 @@ public class LoginSceneController : BaseSceneController
     private bool isGuestLoginInProgress = false;
 
     private SmartFox sfs;
+    private string loginUsername; // the name that OnConnection logs in with
 
     void Start()
     {
@@ -382,6 +383,7 @@ public class LoginSceneController : BaseSceneController
     void ConnectToSmartFox(string username)
     {
         Debug.Log($"🔌 Connecting to SmartFoxServer with username: {username}");
+        loginUsername = username;
 
         if (sfs == null) 
         { 
@@ -432,7 +434,7 @@ public class LoginSceneController : BaseSceneController
         {
             Debug.Log("✅ Connected to SmartFoxServer.");
             
-            string username = nameInput.text.Trim();
+            string username = loginUsername;
             Debug.Log($"🔑 Sending SmartFox login request for: {username}");
             sfs.Send(new LoginRequest(username));
         }

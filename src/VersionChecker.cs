@@ -14,6 +14,7 @@ public class VersionChecker : MonoBehaviour
 
     void Start()
     {
+        StartCoroutine(CheckVersion());
     }
 
     /// <summary>
@@ -28,7 +29,7 @@ public class VersionChecker : MonoBehaviour
         if (request.result == UnityWebRequest.Result.Success)
         {
             string serverVersion = request.downloadHandler.text.Trim(); // Clean up text
-            string localVersion = PlayerPrefs.GetString(localVersionKey);
+            string localVersion = PlayerPrefs.GetString(localVersionKey, currentVersion);
 
             Debug.Log($"Server Version: {serverVersion} | Local Version: {localVersion}");
 
