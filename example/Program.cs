@@ -77,7 +77,7 @@ public static class Player
                 else return $"no input field {words[1]} to type in\n";
                 return "";
             case "click":
-                return Click(words[1], arg);
+                return Click(line.Trim().Substring(5).Trim());
             case "key":
                 Input.Press(Enum.Parse<KeyCode>(words[1]));
                 Frames(0);
@@ -97,14 +97,16 @@ public static class Player
     }
 
     /// <summary>Presses a shown button, or calls a public method of a script of the scene, as a linked button does.</summary>
-    static string Click(string name, string arg)
+    static string Click(string what)
     {
+        string[] words = what.Split(' ', 2);
+        string name = words[0], arg = words.Length > 1 ? words[1] : null;
         try
         {
-            var button = GameObject.Find(name)?.GetComponent<Button>();
-            if (button != null && arg == null)
+            var button = GameObject.Find(what)?.GetComponent<Button>();
+            if (button != null)
             {
-                if (!button.interactable) return $"{name} is not interactable\n";
+                if (!button.interactable) return $"{what} is not interactable\n";
                 button.onClick.Invoke();
                 return "";
             }
@@ -122,7 +124,7 @@ public static class Player
             UnityEngine.Debug.LogError(e.InnerException.ToString());
             return "";
         }
-        return $"no button or script method {name}\n";
+        return $"no button or script method {what}\n";
     }
 
     /// <summary>The scene's name, then each shown text, input field, button and panel with its text.</summary>

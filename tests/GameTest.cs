@@ -84,7 +84,7 @@ public abstract class GameTest : IDisposable
 
     protected static bool Shown(string name) => GameObject.Find(name) != null;
 
-    protected static string Log => File.ReadAllText(UnityEngine.Debug.LogFile);
+    protected static string Log => File.Exists(UnityEngine.Debug.LogFile) ? File.ReadAllText(UnityEngine.Debug.LogFile) : "";
 
     protected static void LoginAs(string name)
     {
