@@ -137,8 +137,9 @@ namespace Sfs2X
                     default:
                         continue;
                 }
+                var evt = new BaseEvent(type, p);
                 if (listeners.TryGetValue(type, out var list))
-                    foreach (var listener in list.ToArray()) listener(new BaseEvent(type, p));
+                    foreach (var listener in list.ToArray()) listener(evt);
             }
         }
 

@@ -54,7 +54,6 @@ namespace UnityEngine.Networking
         public DownloadHandler downloadHandler;
         public Result result { get; private set; }
         public string error { get; private set; }
-        public long responseCode { get; private set; }
 
         public UnityWebRequest(string url, string method)
         {
@@ -91,11 +90,10 @@ namespace UnityEngine.Networking
             try
             {
                 using var response = await http.SendAsync(message);
-                responseCode = (long)response.StatusCode;
                 byte[] body = await response.Content.ReadAsByteArrayAsync();
                 if (downloadHandler != null) downloadHandler.data = body;
                 result = response.IsSuccessStatusCode ? Result.Success : Result.ProtocolError;
-                if (!response.IsSuccessStatusCode) error = $"HTTP/1.1 {responseCode} {response.ReasonPhrase}";
+                if (!response.IsSuccessStatusCode) error = $"HTTP/1.1 {(int)response.StatusCode} {response.ReasonPhrase}";
             }
             catch (HttpRequestException e)
             {
