@@ -998,31 +998,31 @@ public void AwardPoint(int buttonIndex)
     string voterName = sfs.MySelf.Name;
     Sfs2X.Entities.Room room = sfs.LastJoinedRoom;
 
-    // ✅ Get the name of the voted "VariableX" (answer variable)
+    // ✅ Get the author of the voted answer from "VXOwner"
     string authorOfVote = null;
 
     switch (buttonIndex)
     {
-        case 1: authorOfVote = room.GetVariable("Variable1")?.Name; break;
-        case 2: authorOfVote = room.GetVariable("Variable2")?.Name; break;
-        case 3: authorOfVote = room.GetVariable("Variable3")?.Name; break;
-        case 4: authorOfVote = room.GetVariable("Variable4")?.Name; break;
-        case 5: authorOfVote = room.GetVariable("Variable5")?.Name; break;
-        case 6: authorOfVote = room.GetVariable("Variable6")?.Name; break;
-        case 7: authorOfVote = room.GetVariable("Variable7")?.Name; break;
-        case 8: authorOfVote = room.GetVariable("Variable8")?.Name; break;
-        case 9: authorOfVote = room.GetVariable("Variable9")?.Name; break;
-        case 10: authorOfVote = room.GetVariable("Variable10")?.Name; break;
-        case 11: authorOfVote = room.GetVariable("Variable11")?.Name; break;
-        case 12: authorOfVote = room.GetVariable("Variable12")?.Name; break;
-        case 13: authorOfVote = room.GetVariable("Variable13")?.Name; break;
-        case 14: authorOfVote = room.GetVariable("Variable14")?.Name; break;
-        case 15: authorOfVote = room.GetVariable("Variable15")?.Name; break;
-        case 16: authorOfVote = room.GetVariable("Variable16")?.Name; break;
-        case 17: authorOfVote = room.GetVariable("Variable17")?.Name; break;
-        case 18: authorOfVote = room.GetVariable("Variable18")?.Name; break;
-        case 19: authorOfVote = room.GetVariable("Variable19")?.Name; break;
-        case 20: authorOfVote = room.GetVariable("Variable20")?.Name; break;
+        case 1: authorOfVote = room.GetVariable("V1Owner")?.GetStringValue(); break;
+        case 2: authorOfVote = room.GetVariable("V2Owner")?.GetStringValue(); break;
+        case 3: authorOfVote = room.GetVariable("V3Owner")?.GetStringValue(); break;
+        case 4: authorOfVote = room.GetVariable("V4Owner")?.GetStringValue(); break;
+        case 5: authorOfVote = room.GetVariable("V5Owner")?.GetStringValue(); break;
+        case 6: authorOfVote = room.GetVariable("V6Owner")?.GetStringValue(); break;
+        case 7: authorOfVote = room.GetVariable("V7Owner")?.GetStringValue(); break;
+        case 8: authorOfVote = room.GetVariable("V8Owner")?.GetStringValue(); break;
+        case 9: authorOfVote = room.GetVariable("V9Owner")?.GetStringValue(); break;
+        case 10: authorOfVote = room.GetVariable("V10Owner")?.GetStringValue(); break;
+        case 11: authorOfVote = room.GetVariable("V11Owner")?.GetStringValue(); break;
+        case 12: authorOfVote = room.GetVariable("V12Owner")?.GetStringValue(); break;
+        case 13: authorOfVote = room.GetVariable("V13Owner")?.GetStringValue(); break;
+        case 14: authorOfVote = room.GetVariable("V14Owner")?.GetStringValue(); break;
+        case 15: authorOfVote = room.GetVariable("V15Owner")?.GetStringValue(); break;
+        case 16: authorOfVote = room.GetVariable("V16Owner")?.GetStringValue(); break;
+        case 17: authorOfVote = room.GetVariable("V17Owner")?.GetStringValue(); break;
+        case 18: authorOfVote = room.GetVariable("V18Owner")?.GetStringValue(); break;
+        case 19: authorOfVote = room.GetVariable("V19Owner")?.GetStringValue(); break;
+        case 20: authorOfVote = room.GetVariable("V20Owner")?.GetStringValue(); break;
 
         default:
             Debug.LogWarning("⚠️ Invalid button index in AwardPoint.");
@@ -1105,7 +1105,7 @@ private void ResetGameRound() {
 
    // ✅ Show input field again
 BringItBack.SetActive(true);
-sfs.Send(new ExtensionRequest("GetClockTime", new SFSObject(), currentRoom)); 
+sfs.Send(new ExtensionRequest("GetClockTime", new SFSObject(), sfs.LastJoinedRoom)); 
 Invoke("FetchRoomVariables", 1.0f); // ✅ Ensure UI loads fresh data
 }
 
@@ -1222,6 +1222,8 @@ private void AddSmartFoxListeners()
             sfs.RemoveEventListener(SFSEvent.USER_ENTER_ROOM, OnUserEnterRoom);
             sfs.RemoveEventListener(SFSEvent.USER_EXIT_ROOM, OnUserExitRoom);
             sfs.RemoveEventListener(SFSEvent.ROOM_VARIABLES_UPDATE, OnRoomVariablesUpdate);
+            sfs.RemoveEventListener(SFSBuddyEvent.BUDDY_MESSAGE, OnBuddyMessage);
+            sfs.RemoveEventListener(SFSBuddyEvent.BUDDY_ADD, OnBuddyAdd);
         }
     }
 

@@ -255,7 +255,7 @@ public class LoginSceneController : BaseSceneController
         Debug.Log($"📡 Sending registration request to {serverURL}");
         Debug.Log($"➡ JSON Payload for user: {username}");
 
-        UnityWebRequest request = new UnityWebRequest(serverURL, "POST");
+        using UnityWebRequest request = new UnityWebRequest(serverURL, "POST");
         request.uploadHandler = new UploadHandlerRaw(jsonBytes);
         request.downloadHandler = new DownloadHandlerBuffer();
         request.SetRequestHeader("Content-Type", "application/json");
@@ -295,7 +295,6 @@ public class LoginSceneController : BaseSceneController
             Debug.Log("🔄 Now attempting login after registration...");
       
             loginButton.interactable = true; 
-            StartCoroutine(VerifyPassword(username, password));
    
             
             
@@ -327,11 +326,12 @@ public class LoginSceneController : BaseSceneController
             yield return new WaitForSeconds(1.5f);  // Small wait before checking
             attempts++;
 
-            UnityWebRequest request = UnityWebRequest.PostWwwForm("https://game.example/auth/auth.php", "POST");
+            using UnityWebRequest request = UnityWebRequest.PostWwwForm("https://game.example/auth/auth.php", "POST");
             WWWForm form = new WWWForm();
             form.AddField("username", username);
             form.AddField("password", password);
 
+            request.uploadHandler.Dispose(); // the handler that PostWwwForm made, replaced by the form's
             request.uploadHandler = new UploadHandlerRaw(form.data);
             request.downloadHandler = new DownloadHandlerBuffer();
             request.SetRequestHeader("Content-Type", "application/x-www-form-urlencoded");
@@ -441,6 +441,7 @@ public class LoginSceneController : BaseSceneController
         else
         {
             errorText.text = "❌ Connection failed. Is the server running?";
+            isGuestLoginInProgress = false;
         }
     }
 
@@ -456,6 +457,7 @@ public class LoginSceneController : BaseSceneController
     {
         string message = (string)evt.Params["errorMessage"];
         ShowError("Login failed: " + message);
+        isGuestLoginInProgress = false;
     }
 
     // ✅ Handle SmartFox disconnection

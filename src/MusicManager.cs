@@ -64,11 +64,11 @@ public class MusicManager : MonoBehaviour
         while (elapsedTime < fadeDuration)
         {
             elapsedTime += Time.deltaTime;
-            audioSource.volume = Mathf.Lerp(0f, currentVolume, elapsedTime / fadeDuration);
+            audioSource.volume = Mathf.Lerp(0f, isMuted ? 0f : currentVolume, elapsedTime / fadeDuration);
             yield return null;
         }
 
-        audioSource.volume = currentVolume;
+        audioSource.volume = isMuted ? 0f : currentVolume;
     }
 
     public void CrossfadeToNextTrack()
@@ -101,11 +101,11 @@ public class MusicManager : MonoBehaviour
         while (elapsedTime < fadeDuration)
         {
             elapsedTime += Time.deltaTime;
-            audioSource.volume = Mathf.Lerp(0f, currentVolume, elapsedTime / fadeDuration);
+            audioSource.volume = Mathf.Lerp(0f, isMuted ? 0f : currentVolume, elapsedTime / fadeDuration);
             yield return null;
         }
 
-        audioSource.volume = currentVolume;
+        audioSource.volume = isMuted ? 0f : currentVolume;
     }
 
     // **Public mute toggle function for UI**

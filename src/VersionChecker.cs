@@ -23,7 +23,7 @@ public class VersionChecker : MonoBehaviour
     /// </summary>
     IEnumerator CheckVersion()
     {
-        UnityWebRequest request = UnityWebRequest.Get(versionURL);
+        using UnityWebRequest request = UnityWebRequest.Get(versionURL);
         yield return request.SendWebRequest();
 
         if (request.result == UnityWebRequest.Result.Success)

@@ -103,11 +103,11 @@ public class GameTests : GameTest
     public void AwardPointStoresTheVoteAndTalliesTheRoomsVotes()
     {
         var (game, bob) = BobAnswered();
-        bob.Send(new SetRoomVariablesRequest(new List<RoomVariable> { new SFSRoomVariable("Voted_bob", "Variable1") }));
+        bob.Send(new SetRoomVariablesRequest(new List<RoomVariable> { new SFSRoomVariable("Voted_bob", "bob") }));
         Until(() => Mine("Voted_bob") != null);
         Run("click AwardPoint 1");
-        Assert.Equal("🗳️ Votes:\nVariable1: 1 votes\n", game.VotedList.text);
-        Until(() => Mine("Voted_alice") == "Variable1");
+        Assert.Equal("🗳️ Votes:\nbob: 1 votes\n", game.VotedList.text);
+        Until(() => Mine("Voted_alice") == "bob");
     }
 
     [Fact]

@@ -24,8 +24,13 @@ public class LoginTests : GameTest
     }
 
     [Fact]
-    public void GuestLoginEntersTheLobby()
+    public void GuestLoginEntersTheLobbyAndCanBeTriedAgainAfterAFailure()
     {
+        var login = Find<LoginSceneController>();
+        login.tcpPort = FreePort();
+        Run("click guestLoginButton");
+        Until(() => Text("errorText") == "❌ Connection failed. Is the server running?");
+        login.tcpPort = Server.GamePort;
         Run("click guestLoginButton");
         Until(() => SceneManager.CurrentScene == "Lobby");
         Assert.Matches(new Regex(@"^Guest_\d{4}$"), GlobalManager.Instance.GetSfsClient().MySelf.Name);
@@ -82,8 +87,18 @@ public class LoginTests : GameTest
     }
 
     [Fact]
-    public void RegistrationCreatesTheAccountThenLogsIn()
+    public void RegistrationCreatesTheAccountThenLogsInOnce()
     {
+        OtherPlayer("bob");
+        Run("type authUsernameInput bob");
+        Run("type authPasswordInput pw");
+        Run("click registerButton");
+        Until(() => Log.Contains("Database confirmed user exists"));
+        Player.Frames(1);
+        Assert.Single(Regex.Matches(Log, "Login failed: The user name bob is already logged in"));
+
+        Run("click ClearSavedData");
+        Load("Login");
         Run("type authUsernameInput dave");
         Run("type authPasswordInput pw");
         Run("click registerButton");

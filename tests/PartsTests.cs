@@ -52,6 +52,12 @@ public class PartsTests : GameTest
         Assert.Equal(0.5f, Find<MusicManager>().audioSource.volume);
 
         Run("click ToggleMute true");
+        Run("click PlayMusic");
+        Engine.Frame(2f);
+        Engine.Frame(2f);
+        Assert.Equal(0f, Find<MusicManager>().audioSource.volume);
+        Run("click CrossfadeToNextTrack");
+        for (int i = 0; i < 4; i++) Engine.Frame(2f);
         Assert.Equal(0f, Find<MusicManager>().audioSource.volume);
         Load("Login");
         Assert.Equal(0f, Find<MusicManager>().audioSource.volume);

@@ -21,9 +21,10 @@ namespace UnityEngine
 
 namespace UnityEngine.Networking
 {
-    public class UploadHandler
+    public class UploadHandler : IDisposable
     {
         public byte[] data { get; protected set; }
+        public void Dispose() { }
     }
 
     public class UploadHandlerRaw : UploadHandler
