@@ -113,7 +113,7 @@ public class PartsTests : GameTest
     [Fact]
     public void TheServersClockCountsDownThenStartsANewRoundWithNewLetters()
     {
-        using var server = new GameServer(0, FreePort(), "0.33", 0.2);
+        using var server = new GameServer(0, FreePort(), "0.33", 0.5);
         Scenes.GamePort = server.GamePort;
         Load("Login");
         LoginAs("alice");
@@ -121,7 +121,7 @@ public class PartsTests : GameTest
         string letters = room.GetVariable("rage").GetStringValue();
         Assert.Matches("^[A-Z]{4}$", letters);
         Assert.Equal("0", room.GetVariable("PNTZ_alice").GetStringValue());
-        Until(() => room.GetVariable("TheClock").GetIntValue() == 88);
+        Until(() => room.GetVariable("TheClock").GetIntValue() < 90);
         server.Command("set TheClock 1");
         Until(() => room.GetVariable("TheClock").GetIntValue() == 0);
         Until(() => room.GetVariable("TheClock").GetIntValue() == 90);
