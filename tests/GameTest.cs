@@ -30,7 +30,7 @@ public abstract class GameTest : IDisposable
         string dir = Directory.CreateTempSubdirectory().FullName;
         PlayerPrefs.FilePath = Path.Combine(dir, "PlayerPrefs.json");
         UnityEngine.Debug.LogFile = Path.Combine(dir, "Player.log");
-        Server = new GameServer(0, FreePort(), version, tickSeconds);
+        Server = NewServer(version, tickSeconds);
         Environment.SetEnvironmentVariable("WEB_ROOT", $"http://127.0.0.1:{Server.WebPort}");
         Scenes.GamePort = Server.GamePort;
         SceneManager.Builder = Scenes.Build;
@@ -41,6 +41,14 @@ public abstract class GameTest : IDisposable
     {
         Engine.Reset();
         Server.Dispose();
+    }
+
+    /// <summary>A stand-in server on free ports; tried again when another socket took the web port first.</summary>
+    protected static GameServer NewServer(string version, double tickSeconds = 1)
+    {
+        for (int tries = 1; ; tries++)
+            try { return new GameServer(0, FreePort(), version, tickSeconds); }
+            catch (HttpListenerException) when (tries < 5) { }
     }
 
     protected static int FreePort()

@@ -16,7 +16,7 @@ public class PartsTests : GameTest
     public void TheVersionCheckComparesThePublishedVersionWithTheStoredOne(string published, string logged)
     {
         Until(() => Log.Contains("Version is up-to-date.")); // the first scene's check, against the test's server
-        using var web = published == null ? null : new GameServer(0, FreePort(), published);
+        using var web = published == null ? null : NewServer(published);
         Environment.SetEnvironmentVariable("WEB_ROOT", $"http://127.0.0.1:{web?.WebPort ?? FreePort()}");
         File.Delete(UnityEngine.Debug.LogFile);
         Load("Login");
@@ -113,7 +113,7 @@ public class PartsTests : GameTest
     [Fact]
     public void TheServersClockCountsDownThenStartsANewRoundWithNewLetters()
     {
-        using var server = new GameServer(0, FreePort(), "0.33", 0.5);
+        using var server = NewServer("0.33", 0.5);
         Scenes.GamePort = server.GamePort;
         Load("Login");
         LoginAs("alice");
