@@ -72,7 +72,6 @@ public class GameSceneController : BaseSceneController
 
 
     private SmartFox sfs; // ✅ Make sure `sfs` is declared
-    private Sfs2X.Entities.Room currentRoom;
 
     [SerializeField] public TextMeshProUGUI TimerDisplay; // TextMeshPro for displaying the timer
     [SerializeField] public Button sendButton;
