@@ -12,6 +12,7 @@ public class MusicManager : MonoBehaviour
     private float currentVolume = 0.25f; // Default volume
     private bool isMuted = false;
     private bool isPlaying = false; // Track if the music is playing
+    private float HeardVolume => isMuted ? 0f : currentVolume; // what the source plays at: nothing while muted
 
 
     void Start()
@@ -64,11 +65,11 @@ public class MusicManager : MonoBehaviour
         while (elapsedTime < fadeDuration)
         {
             elapsedTime += Time.deltaTime;
-            audioSource.volume = Mathf.Lerp(0f, isMuted ? 0f : currentVolume, elapsedTime / fadeDuration);
+            audioSource.volume = Mathf.Lerp(0f, HeardVolume, elapsedTime / fadeDuration);
             yield return null;
         }
 
-        audioSource.volume = isMuted ? 0f : currentVolume;
+        audioSource.volume = HeardVolume;
     }
 
     public void CrossfadeToNextTrack()
@@ -101,11 +102,11 @@ public class MusicManager : MonoBehaviour
         while (elapsedTime < fadeDuration)
         {
             elapsedTime += Time.deltaTime;
-            audioSource.volume = Mathf.Lerp(0f, isMuted ? 0f : currentVolume, elapsedTime / fadeDuration);
+            audioSource.volume = Mathf.Lerp(0f, HeardVolume, elapsedTime / fadeDuration);
             yield return null;
         }
 
-        audioSource.volume = isMuted ? 0f : currentVolume;
+        audioSource.volume = HeardVolume;
     }
 
     // **Public mute toggle function for UI**
@@ -126,7 +127,7 @@ public class MusicManager : MonoBehaviour
     // **Apply volume & save preferences**
     void ApplyVolume()
     {
-        audioSource.volume = isMuted ? 0f : currentVolume;
+        audioSource.volume = HeardVolume;
         PlayerPrefs.SetFloat("MusicVolume", currentVolume);
         PlayerPrefs.SetInt("IsMuted", isMuted ? 1 : 0);
         PlayerPrefs.Save();
