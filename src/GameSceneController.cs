@@ -77,9 +77,6 @@ public class GameSceneController : BaseSceneController
     [SerializeField] public Button sendButton;
     List<TMP_InputField> inputFields = new List<TMP_InputField>();
 
-    private TouchScreenKeyboard keyboard;
-    private TMP_InputField activeInputField;
-
     private float localTimer = 90f; // ✅ Countdown timer (starts at 90s)
     private float timerUpdateRate = 0.333f; // ✅ Rate at which the timer updates (333ms)
     private float nextTimerUpdate;
@@ -727,9 +724,6 @@ private void OnUserEnterRoom(BaseEvent evt)
     {
         Sfs2X.Entities.User user = (Sfs2X.Entities.User)evt.Params["user"];
 
-        Sfs2X.Entities.Room room = sfs?.LastJoinedRoom;
-        string pointsKey = "Points_" + user.Name;
-
         // ✅ Refresh UI to show user has joined
         FetchRoomVariables();
         PrintSystemMessage($"{user.Name} joined the game.");
@@ -1115,7 +1109,6 @@ Invoke("FetchRoomVariables", 1.0f); // ✅ Ensure UI loads fresh data
     private void OnUserExitRoom(BaseEvent evt)
     {
         User user = (User)evt.Params["user"];
-        User mySelf = sfs.MySelf;
         PrintSystemMessage($"{user.Name} left the game.");
     }
 

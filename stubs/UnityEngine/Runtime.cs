@@ -135,7 +135,6 @@ namespace UnityEngine
 
     public class AudioClip : Object { }
     public class Texture2D : Object { }
-    public class TouchScreenKeyboard { }
 
     public class AudioSource : Component
     {
