@@ -166,7 +166,7 @@ public void SaveRoomVariables()
         return;
     }
 
-    Sfs2X.Entities.Room room = sfs.LastJoinedRoom;
+    Room room = sfs.LastJoinedRoom;
     string input = userName.text.Trim();
 
     if (string.IsNullOrEmpty(input))
@@ -261,7 +261,7 @@ private void StartVotingRound()
 
 private void OnRoomVariablesUpdate(BaseEvent evt)
 {
-    Sfs2X.Entities.Room room = (Sfs2X.Entities.Room)evt.Params["room"];
+    Room room = (Room)evt.Params["room"];
 
     if (room == null)
     {
@@ -286,7 +286,7 @@ public void UpdatePNTZForOwner(int ownerIndex)
         return;
     }
 
-    Sfs2X.Entities.Room room = sfs.LastJoinedRoom;
+    Room room = sfs.LastJoinedRoom;
 
     // ✅ Get the owner's name from "V{ownerIndex}Owner"
     string ownerKey = $"V{ownerIndex}Owner";
@@ -327,7 +327,7 @@ public void SubmitVote(int choice)
         return;
     }
 
-    Sfs2X.Entities.Room room = sfs.LastJoinedRoom;
+    Room room = sfs.LastJoinedRoom;
     string voterName = sfs.MySelf.Name; // ✅ Get voter's name
 
     // ✅ Get the answer author instead of storing the raw answer
@@ -419,7 +419,7 @@ private void LoadAnswersIntoButtons()
         return;
     }
 
-    Sfs2X.Entities.Room room = sfs.LastJoinedRoom;
+    Room room = sfs.LastJoinedRoom;
 
     string[] variableNames = {
         "Variable1", "Variable2", "Variable3", "Variable4", "Variable5", 
@@ -582,7 +582,7 @@ private void UpdateTimerDisplay()
     DisplayAllPNTZPoints();
 
 
-    Sfs2X.Entities.Room room = sfs.LastJoinedRoom;
+    Room room = sfs.LastJoinedRoom;
     RoomVariable clockVar = room.GetVariable("TheClock");
     if (clockVar != null)
     {
@@ -625,7 +625,7 @@ private void StartNextRound()
         return;
     }
 
-    Sfs2X.Entities.Room room = sfs.LastJoinedRoom;
+    Room room = sfs.LastJoinedRoom;
 
     // ✅ Create a new list of room variables to reset
     List<RoomVariable> roomVariables = new List<RoomVariable>();
@@ -722,7 +722,7 @@ private void StartNextRound()
 
 private void OnUserEnterRoom(BaseEvent evt)
     {
-        Sfs2X.Entities.User user = (Sfs2X.Entities.User)evt.Params["user"];
+        User user = (User)evt.Params["user"];
 
         // ✅ Refresh UI to show user has joined
         FetchRoomVariables();
@@ -736,7 +736,7 @@ private void UpdateVoteCount()
         return;
     }
 
-    Sfs2X.Entities.Room room = sfs.LastJoinedRoom;
+    Room room = sfs.LastJoinedRoom;
 
     int playerCount = 0;
     foreach (RoomVariable roomVar in room.GetVariables())
@@ -761,7 +761,7 @@ private void UpdateVoteCount()
 /// </summary>
 private void UpdateVoteTracking()
 {
-    Sfs2X.Entities.Room room = sfs?.LastJoinedRoom;
+    Room room = sfs?.LastJoinedRoom;
     if (room == null)
     {
         Debug.LogError("❌ ERROR: No room found in UpdateVoteTracking!");
@@ -823,7 +823,7 @@ public void DisplayAllPNTZPoints()
         return;
     }
 
-    Sfs2X.Entities.Room room = sfs.LastJoinedRoom;
+    Room room = sfs.LastJoinedRoom;
     string pointsDisplay = ""; // ✅ Store formatted point data
 
     // ✅ Gather all PNTZ_ variables and format the display
@@ -857,7 +857,7 @@ private void FetchRoomVariables()
         return;
     }
 
-    Sfs2X.Entities.Room room = sfs.LastJoinedRoom;
+    Room room = sfs.LastJoinedRoom;
     if (room.ContainsVariable("Variable1"))
     {
         string answer1 = room.GetVariable("Variable1")?.GetStringValue();
@@ -989,7 +989,7 @@ public void AwardPoint(int buttonIndex)
     }
 
     string voterName = sfs.MySelf.Name;
-    Sfs2X.Entities.Room room = sfs.LastJoinedRoom;
+    Room room = sfs.LastJoinedRoom;
 
     // ✅ Get the author of the voted answer from "VXOwner"
     string authorOfVote = null;

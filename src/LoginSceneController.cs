@@ -125,7 +125,7 @@ public class LoginSceneController : BaseSceneController
         StartCoroutine(VerifyPassword(username, password));
     }
 
-    System.Collections.IEnumerator VerifyPassword(string username, string password)
+    IEnumerator VerifyPassword(string username, string password)
     {
         string serverURL = "https://game.example/auth/auth.php";
 
