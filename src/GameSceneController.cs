@@ -138,7 +138,7 @@ protected override void Update()
             if (localTimer > 0)
             {
                 localTimer -= timerUpdateRate;
-                UpdateVoteCount();
+                UpdatePlayerCount();
             }
 
             if(localTimer == 46) {
@@ -728,7 +728,7 @@ private void OnUserEnterRoom(BaseEvent evt)
         FetchRoomVariables();
         PrintSystemMessage($"{user.Name} joined the game.");
     }
-private void UpdateVoteCount()
+private void UpdatePlayerCount()
 {
     if (sfs == null || sfs.LastJoinedRoom == null)
     {
@@ -753,7 +753,7 @@ private void UpdateVoteCount()
         }
     
 
-    Debug.Log($"📊 [DEBUG] Updated Vote Count: {playerCount}");
+    Debug.Log($"📊 [DEBUG] Updated Player Count: {playerCount}");
 }
 
 /// <summary>
