@@ -926,7 +926,7 @@ private void FetchRoomVariables()
 
             else if (ClockToCheck == 84)
             {
-                TimerDisplay.text = $"Time: 60s";
+                TimerDisplay.text = "Time: 60s";
             }
             else if (ClockToCheck == 1)
             {
@@ -943,7 +943,7 @@ private void FetchRoomVariables()
 
             else if (ClockToCheck == 85)
             {
-                TimerDisplay.text = $"Time: 60s";
+                TimerDisplay.text = "Time: 60s";
                 LCDDisplay.SetActive(true);
             
                 Button[] allButtons = GameObject.FindObjectsByType<Button>(FindObjectsInactive.Include, FindObjectsSortMode.None);
@@ -965,8 +965,7 @@ private void FetchRoomVariables()
             }
             else if(ClockToCheck < 23 && ClockToCheck  > 0)
             {
-                int secondsLeft = ClockToCheck;
-                TimerDisplay.text = $"{secondsLeft}s";
+                TimerDisplay.text = $"{ClockToCheck}s";
             }         
     }
 
