@@ -169,9 +169,7 @@ public class LoginSceneController : BaseSceneController
             string jsonResponse = request.downloadHandler.text;
             Debug.Log($"🔍 Server Response: {jsonResponse}");
 
-            AuthResponse response2 = JsonUtility.FromJson<AuthResponse>(jsonResponse);
-
-            if (response2.success)
+            if (response.success)
             {
                 authUsernameInput.interactable = false;
                 authPasswordInput.interactable = false;
@@ -183,7 +181,7 @@ public class LoginSceneController : BaseSceneController
 
                 OnLoginButtonClick();
                 
-                if (response2.success)
+                if (response.success)
                 {
                     coins = response.coins;
                     special = response.special;
@@ -201,12 +199,12 @@ public class LoginSceneController : BaseSceneController
                     authLoginButton.gameObject.SetActive(false);
                     loginButton.gameObject.SetActive(true);
                     nameInput.text = authUsernameInput.text; // Copy username to login field
-                    Debug.Log($"✅ Auth Login Successful: {response2.username}");
+                    Debug.Log($"✅ Auth Login Successful: {response.username}");
                 }
             }
             else
             {
-                ShowAuthError($"❌ Login Failed: {response2.message}");
+                ShowAuthError($"❌ Login Failed: {response.message}");
             }
         }
     } 
