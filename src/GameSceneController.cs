@@ -53,7 +53,7 @@ public class GameSceneController : BaseSceneController
     
     [SerializeField] public TMP_InputField userName;
     [SerializeField] public TMP_InputField NewChat;
-    [SerializeField] public Text VotedList;  // ✅ Correct for UI.Text
+    [SerializeField] public Text VotedList;
     [SerializeField] public TextMeshProUGUI chatTextArea;   // Public chat area
     [SerializeField] public TextMeshProUGUI MyPoints;
     [SerializeField] public LeavePanel leavePanel;
@@ -71,7 +71,7 @@ public class GameSceneController : BaseSceneController
     [SerializeField] public GameObject LCDDisplay;
 
 
-    private SmartFox sfs; // ✅ Make sure `sfs` is declared
+    private SmartFox sfs;
 
     [SerializeField] public TextMeshProUGUI TimerDisplay; // TextMeshPro for displaying the timer
     [SerializeField] public Button sendButton;
@@ -207,7 +207,7 @@ public void SaveRoomVariables()
     // ✅ Store who owns the answer in the corresponding "Owner" variable
     sfs.Send(new SetRoomVariablesRequest(new List<RoomVariable>
     {
-        new SFSRoomVariable(ownerVar, ownerName) // ✅ Now stores the owner's name
+        new SFSRoomVariable(ownerVar, ownerName)
     }));
 
     // ✅ Store the actual answer
@@ -1029,7 +1029,7 @@ public void AwardPoint(int buttonIndex)
 
     // ✅ Store the vote under the voter's name (saved as a string)
     string voteKey = "Voted_" + voterName; 
-    SFSRoomVariable voteVar = new SFSRoomVariable(voteKey, authorOfVote) // ✅ Ensure authorOfVote is a string
+    SFSRoomVariable voteVar = new SFSRoomVariable(voteKey, authorOfVote)
     {
         IsPersistent = true,
         IsPrivate = false
@@ -1053,7 +1053,7 @@ private void SendMessage()
     {
         if (!string.IsNullOrEmpty(NewChat.text))
         {
-            string message = NewChat.text.Trim(); // ✅ Normal string
+            string message = NewChat.text.Trim();
 
             Debug.Log("Sending Message: " + message);
 
@@ -1173,7 +1173,7 @@ private void PrintSystemMessage(string message)
 
 private void AddSmartFoxListeners()
     {
-       // 👇 Recieve Public Chat Messages
+       // 👇 Receive Public Chat Messages
         sfs.AddEventListener(SFSEvent.PUBLIC_MESSAGE, OnPublicMessage);
 
         sfs.AddEventListener(SFSEvent.USER_ENTER_ROOM, OnUserEnterRoom);  // New user joins
