@@ -1,15 +1,10 @@
 using UnityEngine;
 using UnityEngine.UI; // Needed for UI Text components
 using UnityEngine.SceneManagement;
-using System;
 using System.Collections.Generic;
-using System.Runtime.CompilerServices;
-using System.Linq;
-using UnityEngine.EventSystems;
 using TMPro;
 
 using Sfs2X;
-using Sfs2X.Util;
 using Sfs2X.Core;
 using Sfs2X.Entities;
 using Sfs2X.Entities.Data;

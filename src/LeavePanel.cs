@@ -1,7 +1,4 @@
-using UnityEngine;
 using UnityEngine.Events;
-using UnityEngine.SceneManagement;
-using UnityEngine.UI;
 
 public class LeavePanel : BasePanel
 {

@@ -3,12 +3,10 @@ using UnityEngine.UI;
 using UnityEngine.SceneManagement;
 using Sfs2X;
 using Sfs2X.Core;
-using Sfs2X.Entities.Data;
 using Sfs2X.Requests;
 using Sfs2X.Util;
 using UnityEngine.Networking;
 using System.Collections;
-using System.Text;
 
 public class LoginSceneController : BaseSceneController
 {

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.Networking;
 using System.Collections;
 using TMPro;
-using UnityEngine.UI;
 
 public class VersionChecker : MonoBehaviour
 {

@@ -33,11 +33,6 @@ namespace UnityEngine.Events
     }
 }
 
-namespace UnityEngine.EventSystems
-{
-    public class EventSystem : Component { }
-}
-
 namespace UnityEngine.UI
 {
     public class Selectable : Component
