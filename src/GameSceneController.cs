@@ -986,35 +986,12 @@ public void AwardPoint(int buttonIndex)
     Room room = sfs.LastJoinedRoom;
 
     // ✅ Get the author of the voted answer from "VXOwner"
-    string authorOfVote = null;
-
-    switch (buttonIndex)
+    if (buttonIndex < 1 || buttonIndex > 20)
     {
-        case 1: authorOfVote = room.GetVariable("V1Owner")?.GetStringValue(); break;
-        case 2: authorOfVote = room.GetVariable("V2Owner")?.GetStringValue(); break;
-        case 3: authorOfVote = room.GetVariable("V3Owner")?.GetStringValue(); break;
-        case 4: authorOfVote = room.GetVariable("V4Owner")?.GetStringValue(); break;
-        case 5: authorOfVote = room.GetVariable("V5Owner")?.GetStringValue(); break;
-        case 6: authorOfVote = room.GetVariable("V6Owner")?.GetStringValue(); break;
-        case 7: authorOfVote = room.GetVariable("V7Owner")?.GetStringValue(); break;
-        case 8: authorOfVote = room.GetVariable("V8Owner")?.GetStringValue(); break;
-        case 9: authorOfVote = room.GetVariable("V9Owner")?.GetStringValue(); break;
-        case 10: authorOfVote = room.GetVariable("V10Owner")?.GetStringValue(); break;
-        case 11: authorOfVote = room.GetVariable("V11Owner")?.GetStringValue(); break;
-        case 12: authorOfVote = room.GetVariable("V12Owner")?.GetStringValue(); break;
-        case 13: authorOfVote = room.GetVariable("V13Owner")?.GetStringValue(); break;
-        case 14: authorOfVote = room.GetVariable("V14Owner")?.GetStringValue(); break;
-        case 15: authorOfVote = room.GetVariable("V15Owner")?.GetStringValue(); break;
-        case 16: authorOfVote = room.GetVariable("V16Owner")?.GetStringValue(); break;
-        case 17: authorOfVote = room.GetVariable("V17Owner")?.GetStringValue(); break;
-        case 18: authorOfVote = room.GetVariable("V18Owner")?.GetStringValue(); break;
-        case 19: authorOfVote = room.GetVariable("V19Owner")?.GetStringValue(); break;
-        case 20: authorOfVote = room.GetVariable("V20Owner")?.GetStringValue(); break;
-
-        default:
-            Debug.LogWarning("⚠️ Invalid button index in AwardPoint.");
-            return;
+        Debug.LogWarning("⚠️ Invalid button index in AwardPoint.");
+        return;
     }
+    string authorOfVote = room.GetVariable($"V{buttonIndex}Owner")?.GetStringValue();
 
     if (string.IsNullOrEmpty(authorOfVote))
     {
